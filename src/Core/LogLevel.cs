@@ -1,0 +1,7 @@
+namespace Ncst.Core
+{
+    /// <summary>
+    /// Levels used by the Logger.Info, Ok and Err calls.
+    /// </summary>
+    public enum LogLevel { Info, Ok, Warn, Err }
+}
