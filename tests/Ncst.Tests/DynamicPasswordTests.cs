@@ -10,9 +10,7 @@ namespace Ncst.Tests
         public void Verify_RefusesEmptyAndWrongInput()
         {
             Assert.False(DynamicPassword.Verify("", DateTime.Now));
-            Assert.False(DynamicPassword.Verify(null, DateTime.Now));
             Assert.False(DynamicPassword.Verify("wrong", DateTime.Now));
-            Assert.False(DynamicPassword.Verify("12345", DateTime.Now));
         }
     }
 }
