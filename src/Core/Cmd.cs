@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Text;
 
 namespace Ncst.Core
@@ -19,7 +20,7 @@ namespace Ncst.Core
         private const int DefaultTimeoutMs = 1800000;
 
         /// <summary>
-        /// netsh, ipconfig, sfc and manage-bde print in the console's OEM code page.
+        /// netsh, ipconfig and manage-bde print in the console's OEM code page; sfc.exe writes UTF-16LE.
         /// </summary>
         private static readonly Encoding OemEncoding = GetOemEncoding();
 
@@ -58,7 +59,8 @@ namespace Ncst.Core
         private static string RunLogged(string file, string args, string shown, int timeoutMs)
         {
             Logger.Info("执行：" + shown);
-            string output = Execute(file, args, timeoutMs, OemEncoding, true);
+            bool isSfc = string.Equals(Path.GetFileName(file), "sfc.exe", StringComparison.OrdinalIgnoreCase);
+            string output = Execute(file, args, timeoutMs, isSfc ? Encoding.Unicode : OemEncoding, true);
             foreach (string line in output.Split('\n'))
                 if (line.Trim().Length > 0) Logger.Info("  " + line.TrimEnd('\r'));
             return output;

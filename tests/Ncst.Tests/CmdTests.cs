@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Ncst.Core;
@@ -24,6 +26,24 @@ namespace Ncst.Tests
         {
             Assert.ThrowsAny<Exception>(() => Cmd.Run("ncst-no-such-program", ""));
             Assert.Throws<TimeoutException>(() => Cmd.Run("sleep", "5", 300));
+        }
+
+        [Fact]
+        public void Run_DecodesSfcOutputAsUtf16()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string sfc = Path.Combine(dir, "sfc.exe");
+            try
+            {
+                Directory.CreateDirectory(dir);
+                File.WriteAllBytes(Path.Combine(dir, "out.bin"), Encoding.Unicode.GetBytes("未找到完整性冲突。\r\n"));
+                File.WriteAllText(sfc, "#!/bin/sh\ncat \"$(dirname \"$0\")/out.bin\"\n");
+                Process.Start("chmod", "+x " + sfc).WaitForExit();
+
+                Assert.Contains("未找到完整性冲突。", Cmd.Run(sfc, "/scannow"));
+                Assert.Contains(Logger.Entries, e => e.Message == "  未找到完整性冲突。");
+            }
+            finally { Directory.Delete(dir, true); }
         }
 
         [Fact]
