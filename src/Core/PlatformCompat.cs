@@ -26,8 +26,9 @@ namespace Ncst.Core
                 {
                     var entry = Assembly.GetEntryAssembly();
                     // Location can be empty when the assembly was loaded from bytes, so an empty
-                    // string is treated as not found.
-                    if (entry != null && !string.IsNullOrEmpty(entry.Location)) return entry.Location;
+                    // string is treated as not found. On modern .NET it is the .dll beside the
+                    // launcher exe, so the main module is used instead.
+                    if (entry != null && !string.IsNullOrEmpty(entry.Location) && !entry.Location.EndsWith(".dll", StringComparison.OrdinalIgnoreCase)) return entry.Location;
                 }
                 catch { }
                 try { return System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName; }
@@ -46,15 +47,19 @@ namespace Ncst.Core
             using (var fs = File.OpenRead(zipPath))
             using (var arc = new ZipArchive(fs, ZipArchiveMode.Read))
             {
+                string root = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (var entry in arc.Entries)
                 {
                     // Directory entries have an empty Name; their folders get created only when a
                     // file below them is written, so an empty directory in the archive is never
                     // created.
                     if (string.IsNullOrEmpty(entry.Name)) continue; // 目录（含顶层目录项）只靠子文件隐式创建
-                    // Zip names always use '/', so they are converted before combining; FullName
-                    // is combined with dir unchecked.
-                    var target = Path.Combine(dir, entry.FullName.Replace('/', Path.DirectorySeparatorChar));
+                    // Zip names always use '/', so they are converted before combining. An entry
+                    // that would land outside dir ("..\" segments, absolute names) stops the
+                    // extraction with an IOException.
+                    var target = Path.GetFullPath(Path.Combine(dir, entry.FullName.Replace('/', Path.DirectorySeparatorChar)));
+                    if (!target.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+                        throw new IOException("压缩包条目越出目标目录：" + entry.FullName);
                     string parent = Path.GetDirectoryName(target);
                     if (!string.IsNullOrEmpty(parent)) Directory.CreateDirectory(parent);
                     entry.ExtractToFile(target, true);

@@ -33,5 +33,28 @@ namespace Ncst.Tests
                 File.Delete(zip);
             }
         }
+
+        [Fact]
+        public void ExtractZipOverwrite_RefusesEntryThatLeavesTheTargetDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string zip = dir + ".zip";
+            string outside = Path.Combine(Path.GetTempPath(), Path.GetFileName(dir) + "-escaped.txt");
+            try
+            {
+                using (var arc = ZipFile.Open(zip, ZipArchiveMode.Create))
+                using (var w = new StreamWriter(arc.CreateEntry("../" + Path.GetFileName(outside)).Open())) w.Write("escaped");
+                Directory.CreateDirectory(dir);
+
+                Assert.Throws<IOException>(() => PlatformCompat.ExtractZipOverwrite(zip, dir));
+                Assert.False(File.Exists(outside));
+            }
+            finally
+            {
+                if (Directory.Exists(dir)) Directory.Delete(dir, true);
+                File.Delete(zip);
+                File.Delete(outside);
+            }
+        }
     }
 }
