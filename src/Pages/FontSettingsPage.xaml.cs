@@ -287,7 +287,7 @@ namespace Ncst.Pages
         private const uint SPI_GETNONCLIENTMETRICS = 0x0029;
         private const uint SPI_SETNONCLIENTMETRICS = 0x002A;
         private const uint SPI_GETICONTITLELOGFONT = 0x001F;
-        private const uint SPI_SETICONTITLELOGFONT = 0x004F;
+        private const uint SPI_SETICONTITLELOGFONT = 0x0022;
         private const uint SPIF_UPDATEINIFILE = 0x01;
         private const uint SPIF_SENDCHANGE = 0x02;
 

@@ -578,15 +578,17 @@ namespace Ncst.Pages
                             // value replaces only Uncorrect.
                             case 198: d.OnlineUncorrect = raw; d.Uncorrect = raw; break;
                             case 199: d.Crc = raw; break;
-                            case 241: d.HostWritesGb = raw; break;
-                            case 242: d.HostReadsGb = raw; break;
+                            // Total_LBAs_* count 512-byte sectors and are converted; other names are taken as GB.
+                            case 241: d.HostWritesGb = nm.Contains("LBA") ? raw * 512L / 1000000000L : raw; break;
+                            case 242: d.HostReadsGb = nm.Contains("LBA") ? raw * 512L / 1000000000L : raw; break;
                         }
                         if (nm.Contains("WEAR") || nm.Contains("LIFE") || nm.Contains("REMAINING") || nm.Contains("HEALTH"))
                         {
-                            // Raw values above 255 are reduced to their low byte. For example, raw
-                            // 356 (0x164) becomes 100. Results outside 0..100 are ignored, and the
-                            // first matching attribute wins.
-                            long v = raw > 255 ? LowByte(raw) : raw;
+                            // The normalized value is used, since the raw value of a wear attribute
+                            // is often an erase count or zero. For example, value 97 with raw 35
+                            // gives 97%. Results outside 0..100 are ignored, and the first matching
+                            // attribute wins.
+                            long v = value;
                             if (v >= 0 && v <= 100) { if (!d.LifeLeftPct.HasValue) d.LifeLeftPct = (int)v; }
                         }
                         if (nm.Contains("NAND_GB_WRITTEN") || nm.Contains("NAND_WRITES")) d.NandWritesGb = raw;
@@ -765,8 +767,9 @@ namespace Ncst.Pages
                     // Attribute 231 is accepted as life left only when its low byte is at most
                     // 100.
                     if (!dh.LifeLeftPct.HasValue && attrs.ContainsKey(231)) { long v = LowByte(attrs[231]); if (v <= 100) dh.LifeLeftPct = (int)v; }
-                    if (!dh.HostWritesGb.HasValue && attrs.ContainsKey(241)) dh.HostWritesGb = attrs[241];
-                    if (!dh.HostReadsGb.HasValue && attrs.ContainsKey(242)) dh.HostReadsGb = attrs[242];
+                    // Attributes 241/242 are taken as 512-byte sector counts, as most drives report them.
+                    if (!dh.HostWritesGb.HasValue && attrs.ContainsKey(241)) dh.HostWritesGb = attrs[241] * 512L / 1000000000L;
+                    if (!dh.HostReadsGb.HasValue && attrs.ContainsKey(242)) dh.HostReadsGb = attrs[242] * 512L / 1000000000L;
                 }
                 else if (data != null && data.Length > 0)
                 {
@@ -1217,7 +1220,7 @@ namespace Ncst.Pages
                 foreach (System.Management.ManagementObject m in
                     new System.Management.ManagementObjectSearcher("SELECT * FROM Win32_Battery").Get())
                 { remaining = Convert.ToInt32(m["EstimatedChargeRemaining"]);
-                  runtime = Convert.ToInt32(m["EstimatedRunTime"]); break; }
+                  runtime = Convert.ToInt32(m["EstimatedRunTime"]); if (runtime == 71582788) runtime = -1; break; }
 
                 // 台式机/无电池
                 if (design <= 0 && full <= 0)
@@ -1242,8 +1245,8 @@ namespace Ncst.Pages
                 sb.AppendLine("　当前满充容量：" + (full > 0 ? full + " mWh" : "不可读"));
                 sb.AppendLine("　电池健康度　：" + (health > 0 ? health.ToString("0.0") + "%（损耗 " + (100 - health).ToString("0.0") + "%）" : "不可读"));
                 sb.AppendLine("　剩余电量　　：" + (remaining >= 0 ? remaining + "%" : "不可读"));
-                // A runtime of -1 means nothing was read. Other values of 0 or below are shown as
-                // still being estimated.
+                // A runtime of -1 means nothing was read, or the system's on-AC code 71582788.
+                // Other values of 0 or below are shown as still being estimated.
                 sb.AppendLine("　预估续航　　：" + (runtime > 0 ? runtime + " 分钟" : (runtime == -1 ? "不可读（接通电源时系统不提供）" : "评估中")));
                 if (cycle >= 0)
                     sb.AppendLine("　循环次数　　：" + cycle);

@@ -43,11 +43,22 @@ namespace Ncst.Pages
                 long s = 0;
                 // Sizes are summed recursively; a file that vanishes or cannot be read
                 // mid-enumeration is skipped rather than failing the whole total.
-                foreach (var fi in new DirectoryInfo(dir).EnumerateFiles(pattern, SearchOption.AllDirectories))
+                foreach (var fi in FilesUnder(new DirectoryInfo(dir), pattern))
                 { try { s += fi.Length; } catch { } }
                 return s;
             }
             catch { return 0; }
+        }
+
+        // 递归列出文件；无权列出的子目录整棵跳过，不影响其余文件
+        private static IEnumerable<FileInfo> FilesUnder(DirectoryInfo dir, string pattern)
+        {
+            FileInfo[] files; DirectoryInfo[] subs;
+            try { files = dir.GetFiles(pattern); subs = dir.GetDirectories(); }
+            catch { yield break; }
+            foreach (var f in files) yield return f;
+            foreach (var sub in subs)
+                foreach (var f in FilesUnder(sub, pattern)) yield return f;
         }
 
         // 单个文件大小（字节），文件不存在返回 0
@@ -254,9 +265,9 @@ namespace Ncst.Pages
                 if (!Directory.Exists(dir)) { Ncst.Core.Logger.Warn("目录不存在，跳过：" + dir); return; }
                 int c = 0;
                 // 1) 递归删除全部文件（文件级跳过被占用）
-                foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+                foreach (var f in FilesUnder(new DirectoryInfo(dir), "*"))
                 {
-                    try { File.Delete(f); c++; }
+                    try { f.Delete(); c++; }
                     catch { /* 被占用，跳过 */ }
                 }
                 // 2) 删除顶级子目录（失败则跳过）
