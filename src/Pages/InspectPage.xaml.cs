@@ -579,8 +579,8 @@ namespace Ncst.Pages
                             case 198: d.OnlineUncorrect = raw; d.Uncorrect = raw; break;
                             case 199: d.Crc = raw; break;
                             // Total_LBAs_* count 512-byte sectors and are converted; other names are taken as GB.
-                            case 241: d.HostWritesGb = nm.Contains("LBA") ? raw * 512L / 1000000000L : raw; break;
-                            case 242: d.HostReadsGb = nm.Contains("LBA") ? raw * 512L / 1000000000L : raw; break;
+                            case 241: d.HostWritesGb = nm.Contains("LBA") ? SectorsToGb(raw) : raw; break;
+                            case 242: d.HostReadsGb = nm.Contains("LBA") ? SectorsToGb(raw) : raw; break;
                         }
                         if (nm.Contains("WEAR") || nm.Contains("LIFE") || nm.Contains("REMAINING") || nm.Contains("HEALTH"))
                         {
@@ -768,8 +768,8 @@ namespace Ncst.Pages
                     // 100.
                     if (!dh.LifeLeftPct.HasValue && attrs.ContainsKey(231)) { long v = LowByte(attrs[231]); if (v <= 100) dh.LifeLeftPct = (int)v; }
                     // Attributes 241/242 are taken as 512-byte sector counts, as most drives report them.
-                    if (!dh.HostWritesGb.HasValue && attrs.ContainsKey(241)) dh.HostWritesGb = attrs[241] * 512L / 1000000000L;
-                    if (!dh.HostReadsGb.HasValue && attrs.ContainsKey(242)) dh.HostReadsGb = attrs[242] * 512L / 1000000000L;
+                    if (!dh.HostWritesGb.HasValue && attrs.ContainsKey(241)) dh.HostWritesGb = SectorsToGb(attrs[241]);
+                    if (!dh.HostReadsGb.HasValue && attrs.ContainsKey(242)) dh.HostReadsGb = SectorsToGb(attrs[242]);
                 }
                 else if (data != null && data.Length > 0)
                 {
@@ -966,6 +966,8 @@ namespace Ncst.Pages
             return "";
         }
         private static long LowByte(long v) { return v & 0xFF; }
+        // 512 字节扇区数换算为 GB（十进制，与 NVMe 口径一致）
+        private static long SectorsToGb(long sectors) { return sectors * 512L / 1000000000L; }
         /// <summary>
         /// Keeps only letters and digits in upper case, so spacing, dashes and padding in model or
         /// serial strings do not block a match.
