@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -219,7 +218,7 @@ namespace Ncst.Pages
                 Logger.Ok("硬件基础信息读取完成");
                 // Battery data is read right after the hardware readout, on the UI thread, because
                 // it updates the battery panels directly.
-                BtnReadBattery();
+                ReadBattery();
             }
             finally { _busy = false; }
         }
@@ -500,10 +499,10 @@ namespace Ncst.Pages
                 d.Model = JStr(root, "model_name");
                 d.Serial = JStr(root, "serial_number");
 
-                if (root.TryGetProperty("device", out var dev2))
+                if (root.TryGetProperty("device", out var devEl))
                 {
-                    string proto = JStr(dev2, "protocol");
-                    string dtype = JStr(dev2, "type");
+                    string proto = JStr(devEl, "protocol");
+                    string dtype = JStr(devEl, "type");
                     // The protocol is preferred over the device type and is uppercased. An NVMe
                     // device therefore gets Bus "NVME", which is compared in that form below.
                     d.Bus = !string.IsNullOrEmpty(proto) ? proto.ToUpperInvariant() : dtype.ToUpperInvariant();
@@ -588,8 +587,7 @@ namespace Ncst.Pages
                             // is often an erase count or zero. For example, value 97 with raw 35
                             // gives 97%. Results outside 0..100 are ignored, and the first matching
                             // attribute wins.
-                            long v = value;
-                            if (v >= 0 && v <= 100) { if (!d.LifeLeftPct.HasValue) d.LifeLeftPct = (int)v; }
+                            if (value >= 0 && value <= 100) { if (!d.LifeLeftPct.HasValue) d.LifeLeftPct = value; }
                         }
                         if (nm.Contains("NAND_GB_WRITTEN") || nm.Contains("NAND_WRITES")) d.NandWritesGb = raw;
                     }
@@ -609,10 +607,10 @@ namespace Ncst.Pages
                         try { d.HostWritesGb = duw.GetInt64() * 512000L / 1000000000L; } catch { }
                     if (nv.TryGetProperty("data_units_read", out var dur) && dur.ValueKind == System.Text.Json.JsonValueKind.Number)
                         try { d.HostReadsGb = dur.GetInt64() * 512000L / 1000000000L; } catch { }
-                    if (nv.TryGetProperty("power_on_hours", out var poh2) && poh2.ValueKind == System.Text.Json.JsonValueKind.Number)
-                        try { d.Hours = poh2.GetInt64(); } catch { }
-                    if (nv.TryGetProperty("power_cycles", out var pcc2) && pcc2.ValueKind == System.Text.Json.JsonValueKind.Number)
-                        try { d.PowerCycles = pcc2.GetInt64(); } catch { }
+                    if (nv.TryGetProperty("power_on_hours", out var nvPoh) && nvPoh.ValueKind == System.Text.Json.JsonValueKind.Number)
+                        try { d.Hours = nvPoh.GetInt64(); } catch { }
+                    if (nv.TryGetProperty("power_cycles", out var nvPcc) && nvPcc.ValueKind == System.Text.Json.JsonValueKind.Number)
+                        try { d.PowerCycles = nvPcc.GetInt64(); } catch { }
                     if (nv.TryGetProperty("media_errors", out var me) && me.ValueKind == System.Text.Json.JsonValueKind.Number)
                         try { d.Uncorrect = me.GetInt64(); } catch { }
                     if (nv.TryGetProperty("unsafe_shutdowns", out var us) && us.ValueKind == System.Text.Json.JsonValueKind.Number)
@@ -718,10 +716,10 @@ namespace Ncst.Pages
                     if (!string.IsNullOrEmpty(pd[4]) && long.TryParse(pd[4], out long ph)) dh.Hours = ph;
                     // Wear is treated as percent used and accepted only in 0..100. A life value
                     // that is already set is not overwritten.
-                    if (!string.IsNullOrEmpty(pd[3]) && int.TryParse(pd[3], out int wvShow) && wvShow >= 0 && wvShow <= 100)
+                    if (!string.IsNullOrEmpty(pd[3]) && int.TryParse(pd[3], out int wearPct) && wearPct >= 0 && wearPct <= 100)
                     {
-                        dh.UsedPct = wvShow;
-                        if (!dh.LifeLeftPct.HasValue) dh.LifeLeftPct = Math.Max(0, 100 - wvShow);
+                        dh.UsedPct = wearPct;
+                        if (!dh.LifeLeftPct.HasValue) dh.LifeLeftPct = Math.Max(0, 100 - wearPct);
                     }
                     if (!string.IsNullOrEmpty(pd[0]))
                     {
@@ -815,11 +813,8 @@ namespace Ncst.Pages
         private static List<DiskLine> RenderDisks(List<DiskHealth> disks, bool showFull, DiskScanResult res)
         {
             var lines = new List<DiskLine>();
-            int idx = 0;
             foreach (var d in disks)
             {
-                // idx is counted but the header uses the WMI Index, so disk numbers can have gaps.
-                idx++;
                 string mediaText = d.IsSsd == true ? "SSD 固态" : (d.IsSsd == false ? "HDD 机械" : "介质未知");
                 if (d.IsSsd == false && d.RotationRate.HasValue) mediaText += " " + d.RotationRate.Value + " RPM";
                 lines.Add(new DiskLine { Text = $"磁盘{d.Index}： {d.Model}  ({FormatSize(d.SizeBytes)}, {mediaText}, {d.Bus})  [来源 {d.Source}]", Status = "Info" });
@@ -944,7 +939,7 @@ namespace Ncst.Pages
             // "465.8 GB"; from 1000 GB upward the decimal is dropped.
             if (bytes <= 0) return "容量未知";
             double gb = bytes / 1024.0 / 1024.0 / 1024.0;
-            if (gb >= 1000) return (gb).ToString("0") + " GB";
+            if (gb >= 1000) return gb.ToString("0") + " GB";
             return gb.ToString("0.#") + " GB";
         }
         private static string FormatGb(long gb)
@@ -1100,7 +1095,7 @@ namespace Ncst.Pages
         {
             // The name is uppercased and stripped of spaces, so it can be compared with the
             // registry DriverDesc.
-            string norm = (gpuName ?? "").ToUpper().Replace(" ", "").Replace("  ", "");
+            string norm = (gpuName ?? "").ToUpper().Replace(" ", "");
             try
             {
                 using (var view = Microsoft.Win32.RegistryKey.OpenBaseKey(
@@ -1117,7 +1112,7 @@ namespace Ncst.Pages
                             using (var k = cls.OpenSubKey(sub))
                             {
                                 if (k == null) continue;
-                                string drv = (Convert.ToString(k.GetValue("DriverDesc") ?? "")).ToUpper().Replace(" ", "");
+                                string drv = Convert.ToString(k.GetValue("DriverDesc") ?? "").ToUpper().Replace(" ", "");
                                 // Adapters whose names do not overlap are skipped. An empty GPU
                                 // name matches the first subkey that has a memory value.
                                 if (norm.Length > 0 && !string.IsNullOrEmpty(drv) && !norm.Contains(drv) && !drv.Contains(norm))
@@ -1151,7 +1146,7 @@ namespace Ncst.Pages
                 string smartctl = ToolLauncher.Resolve("smartctl.exe");
                 if (smartctl == null) { Logger.Warn("未找到 smartctl.exe（应放在程序目录 TOOLS\\ 下）"); return; }
                 // A timestamp in the file name keeps each export from overwriting an earlier one.
-                string report = System.IO.Path.Combine(
+                string report = Path.Combine(
                     Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory),
                     "硬盘完整SMART报告_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
 
@@ -1201,7 +1196,7 @@ namespace Ncst.Pages
         // ============================================================
         //  电池（保持原口径）
         // ============================================================
-        private void BtnReadBattery()
+        private void ReadBattery()
         {
             Logger.Info("—— 读取电池信息（WMI）——");
             try
@@ -1273,7 +1268,7 @@ namespace Ncst.Pages
 
         private void BtnBatteryReport_Click(object sender, RoutedEventArgs e)
         {
-            // This relies on the exact no-battery text set in BtnReadBattery.
+            // This relies on the exact no-battery text set in ReadBattery.
             if (_batteryText.StartsWith("本机为台式电脑"))
             {
                 Logger.Warn("台式机无内置电池，无法生成电池报告");
@@ -1282,7 +1277,7 @@ namespace Ncst.Pages
             try
             {
                 string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                _reportPath = System.IO.Path.Combine(desktop, "电池报告_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".html");
+                _reportPath = Path.Combine(desktop, "电池报告_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".html");
                 string args = "/batteryreport /output \"" + _reportPath + "\"";
                 var duration = cmbDuration.SelectedItem as ComboBoxItem;
                 string dur = duration == null ? "" : Convert.ToString(duration.Content);
@@ -1414,15 +1409,14 @@ namespace Ncst.Pages
             btnNet.IsEnabled = false;
             try
             {
-                var lines = new ObservableCollection<string>();
-                string summary = await Task.Run(() => TestInternet(lines));
+                string summary = await Task.Run(() => TestInternet());
                 txtNetwork.Text = summary; _netText = summary;
             }
             catch (Exception ex) { Logger.Err("外网连通检测失败：" + ex.Message); }
             finally { _busy = false; btnNet.IsEnabled = true; }
         }
 
-        private string TestInternet(ObservableCollection<string> _)
+        private string TestInternet()
         {
             Logger.Info("—— 外网连通逐级诊断（网关→DNS→域名→网页）——");
             var sb = new StringBuilder();
@@ -1445,9 +1439,9 @@ namespace Ncst.Pages
                 catch { }
                 // The gateway is the first IPv4 gateway of the first interface that is up. With
                 // none, the step is reported as failed without sending a ping.
-                long gw2 = gateway == null ? -1 : PingMs(ping, gateway);
-                sb.AppendLine("① 网关 " + (gateway ?? "未获取到") + "：" + (gw2 >= 0 ? "通（" + gw2 + " ms）" : "❌ 不通——路由器/光猫或网线问题"));
-                Logger.Info(gw2 >= 0 ? ("网关连通（" + gw2 + " ms）") : "网关不通，请检查路由器/网线");
+                long gatewayMs = gateway == null ? -1 : PingMs(ping, gateway);
+                sb.AppendLine("① 网关 " + (gateway ?? "未获取到") + "：" + (gatewayMs >= 0 ? "通（" + gatewayMs + " ms）" : "❌ 不通——路由器/光猫或网线问题"));
+                Logger.Info(gatewayMs >= 0 ? ("网关连通（" + gatewayMs + " ms）") : "网关不通，请检查路由器/网线");
 
                 long d1 = PingMs(ping, "223.5.5.5");
                 long d2 = PingMs(ping, "119.29.29.29");
@@ -1527,11 +1521,11 @@ namespace Ncst.Pages
             {
                 // Battery data is read on demand if it is missing. Disk results are required, and
                 // without them the export is refused.
-                if (_batteryText.StartsWith("（尚未")) BtnReadBattery();
+                if (_batteryText.StartsWith("（尚未")) ReadBattery();
                 if (_diskText.StartsWith("（尚未")) { Logger.Warn("请先点击【检测全部硬盘健康（固态/机械）】再导出报告"); return; }
 
                 string desktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-                string report = System.IO.Path.Combine(desktop, "验机报告_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
+                string report = Path.Combine(desktop, "验机报告_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt");
                 var sb = new StringBuilder();
                 sb.AppendLine("==============================================");
                 sb.AppendLine("　新机验机报告　-　zalrovel");
@@ -1549,7 +1543,7 @@ namespace Ncst.Pages
                 sb.AppendLine(_netText);
                 sb.AppendLine();
                 sb.AppendLine("⚠️ 免责声明：硬盘、电池检测结果仅供参考，不作为售后凭证，不能作为硬件质保依据。");
-                System.IO.File.WriteAllText(report, sb.ToString(), new System.Text.UTF8Encoding(true));
+                File.WriteAllText(report, sb.ToString(), new UTF8Encoding(true));
                 Logger.Ok("验机报告已导出：" + report);
             }
             catch (Exception ex)
