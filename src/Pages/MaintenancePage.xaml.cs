@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Win32;
+using Ncst.Core;
 
 namespace Ncst.Pages
 {
@@ -30,7 +31,7 @@ namespace Ncst.Pages
         }
 
         // 拼接基准目录与子路径
-        private static string Env(string baseDir, string sub) { return System.IO.Path.Combine(baseDir, sub); }
+        private static string SubPath(string baseDir, string sub) { return Path.Combine(baseDir, sub); }
 
         // 目录占用大小（字节），目录不存在返回 0
         private static long DirBytes(string dir, string pattern = "*")
@@ -105,42 +106,42 @@ namespace Ncst.Pages
         // 构建逐项偏好列表（10 项）
         private void BuildCleanItems()
         {
-            string local  = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-            string windir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows);
-            string common = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData);
+            string local  = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string windir = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+            string common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 
             var items = new List<CleanRow>
             {
                 new CleanRow { Name = "系统临时文件（%TEMP% / Windows\\Temp）",
-                    Scan = () => SumDirs(new[] { System.IO.Path.GetTempPath(), Env(windir, "Temp") }),
-                    Clean = () => { CleanDir(System.IO.Path.GetTempPath()); CleanDir(Env(windir, "Temp")); } },
+                    Scan = () => SumDirs(new[] { Path.GetTempPath(), SubPath(windir, "Temp") }),
+                    Clean = () => { CleanDir(Path.GetTempPath()); CleanDir(SubPath(windir, "Temp")); } },
                 new CleanRow { Name = "Windows 更新缓存（SoftwareDistribution\\Download）",
-                    Scan = () => DirBytes(Env(windir, @"SoftwareDistribution\Download")),
-                    Clean = () => { Ncst.Core.Cmd.Run("cmd.exe", "/c net stop wuauserv & net stop bits & ver >nul", 300000); CleanDir(Env(windir, @"SoftwareDistribution\Download")); Ncst.Core.Cmd.Run("cmd.exe", "/c net start wuauserv & net start bits", 300000); } },
+                    Scan = () => DirBytes(SubPath(windir, @"SoftwareDistribution\Download")),
+                    Clean = () => { Cmd.Run("cmd.exe", "/c net stop wuauserv & net stop bits & ver >nul", 300000); CleanDir(SubPath(windir, @"SoftwareDistribution\Download")); Cmd.Run("cmd.exe", "/c net start wuauserv & net start bits", 300000); } },
                 new CleanRow { Name = "缩略图 / 图标缓存（被占用项自动跳过）",
-                    Scan = () => DirBytes(Env(local, @"Microsoft\Windows\Explorer"), "thumbcache_*.db") + DirBytes(Env(local, @"Microsoft\Windows\Explorer"), "iconcache_*.db"),
-                    Clean = () => { var d = Env(local, @"Microsoft\Windows\Explorer"); try { if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*.db")) { try { File.Delete(f); } catch { } } } catch { } } },
+                    Scan = () => DirBytes(SubPath(local, @"Microsoft\Windows\Explorer"), "thumbcache_*.db") + DirBytes(SubPath(local, @"Microsoft\Windows\Explorer"), "iconcache_*.db"),
+                    Clean = () => { var d = SubPath(local, @"Microsoft\Windows\Explorer"); try { if (Directory.Exists(d)) foreach (var f in Directory.GetFiles(d, "*.db")) { try { File.Delete(f); } catch { } } } catch { } } },
                 new CleanRow { Name = "错误报告与内存转储（Minidump / WER / CrashDumps）",
-                    Scan = () => SumDirs(new[] { Env(windir, "Minidump"), System.IO.Path.Combine(local, "CrashDumps"), Env(common, @"Microsoft\Windows\WER") }) + FileBytes(Env(windir, "MEMORY.DMP")),
-                    Clean = () => { CleanDir(Env(windir, "Minidump")); CleanDir(System.IO.Path.Combine(local, "CrashDumps")); CleanDir(Env(common, @"Microsoft\Windows\WER")); try { File.Delete(Env(windir, "MEMORY.DMP")); } catch { } } },
+                    Scan = () => SumDirs(new[] { SubPath(windir, "Minidump"), Path.Combine(local, "CrashDumps"), SubPath(common, @"Microsoft\Windows\WER") }) + FileBytes(SubPath(windir, "MEMORY.DMP")),
+                    Clean = () => { CleanDir(SubPath(windir, "Minidump")); CleanDir(Path.Combine(local, "CrashDumps")); CleanDir(SubPath(common, @"Microsoft\Windows\WER")); try { File.Delete(SubPath(windir, "MEMORY.DMP")); } catch { } } },
                 new CleanRow { Name = "Prefetch 预读取（C:\\Windows\\Prefetch）",
-                    Scan = () => DirBytes(Env(windir, "Prefetch")),
-                    Clean = () => CleanDir(Env(windir, "Prefetch")) },
+                    Scan = () => DirBytes(SubPath(windir, "Prefetch")),
+                    Clean = () => CleanDir(SubPath(windir, "Prefetch")) },
                 new CleanRow { Name = "DirectX 着色器缓存（D3DSCache）",
-                    Scan = () => DirBytes(Env(local, "D3DSCache")),
-                    Clean = () => CleanDir(Env(local, "D3DSCache")) },
+                    Scan = () => DirBytes(SubPath(local, "D3DSCache")),
+                    Clean = () => CleanDir(SubPath(local, "D3DSCache")) },
                 new CleanRow { Name = "传递优化缓存（Delivery Optimization）",
-                    Scan = () => DirBytes(Env(windir, @"ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache")),
-                    Clean = () => { Ncst.Core.Cmd.Run("powershell.exe", "-NoProfile -Command \"Delete-DeliveryOptimizationCache -Force\"", 120000); CleanDir(Env(windir, @"ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache")); } },
+                    Scan = () => DirBytes(SubPath(windir, @"ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache")),
+                    Clean = () => { Cmd.Run("powershell.exe", "-NoProfile -Command \"Delete-DeliveryOptimizationCache -Force\"", 120000); CleanDir(SubPath(windir, @"ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache")); } },
                 new CleanRow { Name = "字体缓存（FontCache，被占用项自动跳过）",
-                    Scan = () => DirBytes(Env(windir, @"ServiceProfiles\LocalService\AppData\Local\FontCache")),
-                    Clean = () => CleanDir(Env(windir, @"ServiceProfiles\LocalService\AppData\Local\FontCache")) },
+                    Scan = () => DirBytes(SubPath(windir, @"ServiceProfiles\LocalService\AppData\Local\FontCache")),
+                    Clean = () => CleanDir(SubPath(windir, @"ServiceProfiles\LocalService\AppData\Local\FontCache")) },
                 new CleanRow { Name = "回收站（所有分区）",
                     Scan = () => -1,
-                    Clean = () => Ncst.Core.Cmd.Run("powershell.exe", "-NoProfile -Command \"Clear-RecycleBin -Force -ErrorAction SilentlyContinue\"", 120000) },
+                    Clean = () => Cmd.Run("powershell.exe", "-NoProfile -Command \"Clear-RecycleBin -Force -ErrorAction SilentlyContinue\"", 120000) },
                 new CleanRow { Name = "DNS 解析缓存",
                     Scan = () => -1,
-                    Clean = () => Ncst.Core.Cmd.Run("ipconfig", "/flushdns", 300000) },
+                    Clean = () => Cmd.Run("ipconfig", "/flushdns", 300000) },
             };
 
             // Each row gets its checkbox and size label attached here; Scan and Clean later depend
@@ -161,13 +162,13 @@ namespace Ncst.Pages
         // ================= 深度清理：扫描占用 =================
         private async void BtnScanClean_Click(object sender, RoutedEventArgs e)
         {
-            if (_cleanBusy) { Ncst.Core.Logger.Warn("有清理任务正在执行，请等待完成"); return; }
+            if (_cleanBusy) { Logger.Warn("有清理任务正在执行，请等待完成"); return; }
             // One flag covers both scanning and cleaning, so a scan cannot overlap a clean and
             // vice versa; both buttons stay disabled until the finally block resets them.
             _cleanBusy = true; btnScanClean.IsEnabled = btnRunClean.IsEnabled = false;
             try
             {
-                Ncst.Core.Logger.Info("—— 深度清理：后台扫描各项目前占用 ——");
+                Logger.Info("—— 深度清理：后台扫描各项目前占用 ——");
                 var sizes = await Task.Run(() =>
                 {
                     var arr = new long[_cleanRows.Count];
@@ -180,21 +181,21 @@ namespace Ncst.Pages
                 // row i; the label update runs after the await on the UI thread, where touching
                 // the TextBlock is allowed.
                 for (int i = 0; i < _cleanRows.Count; i++) _cleanRows[i].SizeLabel.Text = "　" + Fmt(sizes[i]);
-                Ncst.Core.Logger.Ok("扫描完成，占用明细见各项目右侧（回收站/DNS 为系统管理项）");
+                Logger.Ok("扫描完成，占用明细见各项目右侧（回收站/DNS 为系统管理项）");
             }
-            catch (Exception ex) { Ncst.Core.Logger.Err("扫描失败：" + ex.Message); }
+            catch (Exception ex) { Logger.Err("扫描失败：" + ex.Message); }
             finally { _cleanBusy = false; btnScanClean.IsEnabled = btnRunClean.IsEnabled = true; }
         }
 
         // ================= 深度清理：按偏好执行 =================
         private async void BtnRunClean_Click(object sender, RoutedEventArgs e)
         {
-            if (_cleanBusy) { Ncst.Core.Logger.Warn("有清理任务正在执行，请等待完成"); return; }
+            if (_cleanBusy) { Logger.Warn("有清理任务正在执行，请等待完成"); return; }
             var picked = new List<CleanRow>();
             // Checkbox state is read here on the UI thread before Task.Run, because the worker
             // loop below must not touch WPF controls.
             foreach (var r in _cleanRows) if (r.Box.IsChecked == true) picked.Add(r);
-            if (picked.Count == 0) { Ncst.Core.Logger.Info("未勾选任何清理项"); return; }
+            if (picked.Count == 0) { Logger.Info("未勾选任何清理项"); return; }
 
             // The busy flag is set only after the empty-selection check, so an empty pick returns
             // without locking the buttons.
@@ -207,8 +208,8 @@ namespace Ncst.Pages
                     // without stopping the rest.
                     foreach (var r in picked)
                     {
-                        Ncst.Core.Logger.Info("—— 清理：" + r.Name + " ——");
-                        try { r.Clean(); } catch (Exception ex) { Ncst.Core.Logger.Err("清理项异常：" + ex.Message); }
+                        Logger.Info("—— 清理：" + r.Name + " ——");
+                        try { r.Clean(); } catch (Exception ex) { Logger.Err("清理项异常：" + ex.Message); }
                     }
                 });
                 // 清理后再扫一次，刷新各项占用（被占用项会自动跳过，所以有可能仍有残留）
@@ -221,9 +222,9 @@ namespace Ncst.Pages
                     return arr;
                 });
                 for (int i = 0; i < _cleanRows.Count; i++) _cleanRows[i].SizeLabel.Text = "　" + Fmt(sizes[i]);
-                Ncst.Core.Logger.Ok("✅ 深度清理完成（共 " + picked.Count + " 项），各项目前占用已刷新；被占用文件自动跳过");
+                Logger.Ok("✅ 深度清理完成（共 " + picked.Count + " 项），各项目前占用已刷新；被占用文件自动跳过");
             }
-            catch (Exception ex) { Ncst.Core.Logger.Err("深度清理失败：" + ex.Message); }
+            catch (Exception ex) { Logger.Err("深度清理失败：" + ex.Message); }
             finally { _cleanBusy = false; btnScanClean.IsEnabled = btnRunClean.IsEnabled = true; }
         }
 
@@ -237,24 +238,24 @@ namespace Ncst.Pages
         {
             // The fixed clean has its own flag, separate from _cleanBusy, so it can run while a
             // deep clean is in progress.
-            if (_busy) { Ncst.Core.Logger.Warn("有任务正在执行，请等待完成"); return; }
+            if (_busy) { Logger.Warn("有任务正在执行，请等待完成"); return; }
             _busy = true;
             try
             {
                 await Task.Run(() =>
                 {
-                    Ncst.Core.Logger.Info("—— 清理临时文件与更新缓存 ——");
-                    CleanDir(System.IO.Path.GetTempPath());
+                    Logger.Info("—— 清理临时文件与更新缓存 ——");
+                    CleanDir(Path.GetTempPath());
                     CleanDir(@"C:\Windows\Temp");
                     // The trailing ver >nul makes the cmd line end on a command that succeeds,
                     // whatever the result of the earlier net stop commands.
-                    Ncst.Core.Cmd.Run("cmd.exe", "/c net stop wuauserv & net stop bits & ver >nul", 300000);
+                    Cmd.Run("cmd.exe", "/c net stop wuauserv & net stop bits & ver >nul", 300000);
                     CleanDir(@"C:\Windows\SoftwareDistribution\Download");
-                    Ncst.Core.Cmd.Run("cmd.exe", "/c net start wuauserv & net start bits", 300000);
-                    Ncst.Core.Logger.Ok("临时文件与更新缓存清理完成");
+                    Cmd.Run("cmd.exe", "/c net start wuauserv & net start bits", 300000);
+                    Logger.Ok("临时文件与更新缓存清理完成");
                 });
             }
-            catch (Exception ex) { Ncst.Core.Logger.Err("清理任务出错：" + ex.Message); }
+            catch (Exception ex) { Logger.Err("清理任务出错：" + ex.Message); }
             finally { _busy = false; }
         }
 
@@ -262,7 +263,7 @@ namespace Ncst.Pages
         {
             try
             {
-                if (!Directory.Exists(dir)) { Ncst.Core.Logger.Warn("目录不存在，跳过：" + dir); return; }
+                if (!Directory.Exists(dir)) { Logger.Warn("目录不存在，跳过：" + dir); return; }
                 int c = 0;
                 // 1) 递归删除全部文件（文件级跳过被占用）
                 foreach (var f in FilesUnder(new DirectoryInfo(dir), "*"))
@@ -278,36 +279,36 @@ namespace Ncst.Pages
                     try { Directory.Delete(d, true); } catch { /* 非空等，跳过 */ }
                 }
                 // The count covers only files actually deleted, not skipped ones.
-                Ncst.Core.Logger.Ok("已清理 " + dir + "（删除 " + c + " 个文件，被占用项自动跳过）");
+                Logger.Ok("已清理 " + dir + "（删除 " + c + " 个文件，被占用项自动跳过）");
             }
-            catch (Exception ex) { Ncst.Core.Logger.Err("清理 " + dir + " 失败：" + ex.Message); }
+            catch (Exception ex) { Logger.Err("清理 " + dir + " 失败：" + ex.Message); }
         }
 
         // ============ 重置网络环境 ============
         private void BtnWinsock_Click(object sender, RoutedEventArgs e)
         {
-            Ncst.Core.Cmd.Run("netsh", "winsock reset", 300000);
-            Ncst.Core.Logger.Warn("Winsock 已重置，请重启电脑生效（网络栈将恢复出厂默认，即自动还原）");
+            Cmd.Run("netsh", "winsock reset", 300000);
+            Logger.Warn("Winsock 已重置，请重启电脑生效（网络栈将恢复出厂默认，即自动还原）");
         }
 
         private void BtnDns_Click(object sender, RoutedEventArgs e)
         {
-            Ncst.Core.Cmd.Run("ipconfig", "/flushdns", 300000);
-            Ncst.Core.Cmd.Run("netsh", "int ip reset", 300000);
-            Ncst.Core.Logger.Warn("DNS 缓存已刷新、TCP/IP 已重置，重启电脑生效（即恢复自动获取，即自动还原）");
+            Cmd.Run("ipconfig", "/flushdns", 300000);
+            Cmd.Run("netsh", "int ip reset", 300000);
+            Logger.Warn("DNS 缓存已刷新、TCP/IP 已重置，重启电脑生效（即恢复自动获取，即自动还原）");
         }
 
         // ============ 禁止 / 恢复 Windows 更新 ============
         private void BtnPauseUpdate_Click(object sender, RoutedEventArgs e)
         {
-            var now = System.DateTime.Now;
+            var now = DateTime.Now;
             // 持久时间：2080-12-31，UX\Settings 里存 UTC 秒级 ISO 字符串
-            var end = new System.DateTime(2080, 12, 31);
+            var end = new DateTime(2080, 12, 31);
             const string iso = "yyyy-MM-ddTHH:mm:ssZ";
             try
             {
                 // ① 用户级“暂停更新” UI 时间戳
-                using (var ux = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(UxSettings, true))
+                using (var ux = Registry.LocalMachine.CreateSubKey(UxSettings, true))
                 {
                     // All timestamps are converted to UTC and written with a literal Z suffix, in
                     // second precision.
@@ -318,44 +319,44 @@ namespace Ncst.Pages
                     ux.SetValue("PauseUpdatesStartTime", now.ToUniversalTime().ToString(iso));
                     ux.SetValue("PauseUpdatesExpiryTime", end.ToUniversalTime().ToString(iso));
                 }
-                Ncst.Core.Logger.Ok("① 更新暂停时间已设为 2080-12-31（"
-                    + Ncst.Core.Reg.RootName(Microsoft.Win32.Registry.LocalMachine) + @"\SOFTWARE\Microsoft\WindowsUpdate\UX\Settings）");
+                Logger.Ok("① 更新暂停时间已设为 2080-12-31（"
+                    + Reg.RootName(Registry.LocalMachine) + @"\SOFTWARE\Microsoft\WindowsUpdate\UX\Settings）");
 
                 // ② 组策略级：禁用自动更新
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate\AU", "NoAutoUpdate", 1, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Logger.Ok("② 组策略已禁用自动更新（NoAutoUpdate=1）");
+                Reg.Set(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate\AU", "NoAutoUpdate", 1, RegistryValueKind.DWord);
+                Logger.Ok("② 组策略已禁用自动更新（NoAutoUpdate=1）");
 
                 // ③ 服务级：禁用 wuauserv + WaaSMedic（防自愈） + DoSvc（传递优化）
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "wuauserv", "Start", 4, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "WaaSMedicSvc", "Start", 4, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "DoSvc", "Start", 4, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Cmd.Run("cmd.exe", "/c sc stop wuauserv & sc config wuauserv start= disabled & sc config DoSvc start= disabled & sc stop DoSvc & sc config WaaSMedicSvc start= disabled & sc stop WaaSMedicSvc", 300000);
-                Ncst.Core.Logger.Ok("③ wuauserv + WaaSMedic(防自愈) + DoSvc(传递优化) 已全部禁用并停止");
+                Reg.Set(Registry.LocalMachine, ServicesKey + "wuauserv", "Start", 4, RegistryValueKind.DWord);
+                Reg.Set(Registry.LocalMachine, ServicesKey + "WaaSMedicSvc", "Start", 4, RegistryValueKind.DWord);
+                Reg.Set(Registry.LocalMachine, ServicesKey + "DoSvc", "Start", 4, RegistryValueKind.DWord);
+                Cmd.Run("cmd.exe", "/c sc stop wuauserv & sc config wuauserv start= disabled & sc config DoSvc start= disabled & sc stop DoSvc & sc config WaaSMedicSvc start= disabled & sc stop WaaSMedicSvc", 300000);
+                Logger.Ok("③ wuauserv + WaaSMedic(防自愈) + DoSvc(传递优化) 已全部禁用并停止");
 
                 // 真实回读校验：确认数据写进了注册表
-                using (var ux = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(UxSettings))
+                using (var ux = Registry.LocalMachine.OpenSubKey(UxSettings))
                 {
                     // ux may be null if the key cannot be opened; the ?. keeps the read-back from
                     // throwing and logs an unwritten value instead.
-                    var v = System.Convert.ToString(ux?.GetValue("PauseUpdatesExpiryTime"));
-                    Ncst.Core.Logger.Info("回读校验 → PauseUpdatesExpiryTime = " + (string.IsNullOrEmpty(v) ? "(未写入)" : v));
+                    var v = Convert.ToString(ux?.GetValue("PauseUpdatesExpiryTime"));
+                    Logger.Info("回读校验 → PauseUpdatesExpiryTime = " + (string.IsNullOrEmpty(v) ? "(未写入)" : v));
                 }
                 // A missing Start value is read back as 3, the manual setting, so an absent key is
                 // not reported as disabled.
-                int wua  = System.Convert.ToInt32(Ncst.Core.Reg.Get(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "wuauserv", "Start") ?? 3);
-                int waas = System.Convert.ToInt32(Ncst.Core.Reg.Get(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "WaaSMedicSvc", "Start") ?? 3);
-                Ncst.Core.Logger.Info("回读校验 → wuauserv.Start = " + wua + "（4=已禁用），WaaSMedicSvc.Start = " + waas + "（4=已禁用）");
-                Ncst.Core.Logger.Ok("✅ 四重禁止更新完成：暂停至 2080-12-31 + 组策略禁自动更新 + 三服务禁用 + 防自愈锁定");
-                Ncst.Core.Logger.Warn("提示：设置→Windows 更新 页面重开后才会显示『更新已暂停，直到 2080/12/31』");
+                int wua  = Convert.ToInt32(Reg.Get(Registry.LocalMachine, ServicesKey + "wuauserv", "Start") ?? 3);
+                int waas = Convert.ToInt32(Reg.Get(Registry.LocalMachine, ServicesKey + "WaaSMedicSvc", "Start") ?? 3);
+                Logger.Info("回读校验 → wuauserv.Start = " + wua + "（4=已禁用），WaaSMedicSvc.Start = " + waas + "（4=已禁用）");
+                Logger.Ok("✅ 四重禁止更新完成：暂停至 2080-12-31 + 组策略禁自动更新 + 三服务禁用 + 防自愈锁定");
+                Logger.Warn("提示：设置→Windows 更新 页面重开后才会显示『更新已暂停，直到 2080/12/31』");
             }
-            catch (Exception ex) { Ncst.Core.Logger.Err("禁止更新失败：" + ex.Message); }
+            catch (Exception ex) { Logger.Err("禁止更新失败：" + ex.Message); }
         }
 
         private void BtnResumeUpdate_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                using (var ux = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(UxSettings, true))
+                using (var ux = Registry.LocalMachine.OpenSubKey(UxSettings, true))
                 {
                     if (ux != null)
                     {
@@ -367,34 +368,34 @@ namespace Ncst.Pages
                         }
                     }
                 }
-                Ncst.Core.Logger.Ok("① 更新暂停时间已清除");
+                Logger.Ok("① 更新暂停时间已清除");
 
-                Ncst.Core.Reg.DeleteValue(Microsoft.Win32.Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate\AU", "NoAutoUpdate");
-                Ncst.Core.Logger.Ok("② 组策略自动更新已恢复");
+                Reg.DeleteValue(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows\WindowsUpdate\AU", "NoAutoUpdate");
+                Logger.Ok("② 组策略自动更新已恢复");
 
                 // ③ 全部恢复：wuauserv+WaaSMedic 恢复手动(start=3)、DoSvc 恢复自动
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "wuauserv", "Start", 3, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "WaaSMedicSvc", "Start", 3, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Reg.Set(Microsoft.Win32.Registry.LocalMachine, ServicesKey + "DoSvc", "Start", 2, Microsoft.Win32.RegistryValueKind.DWord);
-                Ncst.Core.Cmd.Run("cmd.exe", "/c sc config wuauserv start= demand & sc config WaaSMedicSvc start= demand & sc config DoSvc start= delayed-auto", 300000);
-                Ncst.Core.Logger.Ok("③ Windows Update 全部服务已恢复（wuauserv/WaaSMedic 手动、DoSvc 自动）");
-                Ncst.Core.Logger.Ok("✅ Windows 更新已完全恢复默认");
+                Reg.Set(Registry.LocalMachine, ServicesKey + "wuauserv", "Start", 3, RegistryValueKind.DWord);
+                Reg.Set(Registry.LocalMachine, ServicesKey + "WaaSMedicSvc", "Start", 3, RegistryValueKind.DWord);
+                Reg.Set(Registry.LocalMachine, ServicesKey + "DoSvc", "Start", 2, RegistryValueKind.DWord);
+                Cmd.Run("cmd.exe", "/c sc config wuauserv start= demand & sc config WaaSMedicSvc start= demand & sc config DoSvc start= delayed-auto", 300000);
+                Logger.Ok("③ Windows Update 全部服务已恢复（wuauserv/WaaSMedic 手动、DoSvc 自动）");
+                Logger.Ok("✅ Windows 更新已完全恢复默认");
             }
-            catch (Exception ex) { Ncst.Core.Logger.Err("恢复更新失败：" + ex.Message); }
+            catch (Exception ex) { Logger.Err("恢复更新失败：" + ex.Message); }
         }
 
         // ================= 基础选项 =================
-        private void BtnDevMgr_Click(object sender, RoutedEventArgs e)   { Start("devmgmt.msc");   Ncst.Core.Logger.Info("已打开设备管理器"); }
-        private void BtnGpEdit_Click(object sender, RoutedEventArgs e)   { Start("gpedit.msc");     Ncst.Core.Logger.Info("已打开本地组策略编辑器"); }
-        private void BtnServices_Click(object sender, RoutedEventArgs e) { Start("services.msc");  Ncst.Core.Logger.Info("已打开服务管理器"); }
-        private void BtnVisualMaster_Click(object sender, RoutedEventArgs e) { Ncst.Core.ToolLauncher.Launch("visualmaster.exe", "软媒美化大师"); }
-        private void BtnWinMaster_Click(object sender, RoutedEventArgs e)    { Ncst.Core.ToolLauncher.Launch("winmaster.exe", "软媒Win大师"); }
-        private void BtnCleanMaster_Click(object sender, RoutedEventArgs e)  { Ncst.Core.ToolLauncher.Launch("清理cleanmaster.exe", "软媒清理大师"); }
+        private void BtnDevMgr_Click(object sender, RoutedEventArgs e)   { Start("devmgmt.msc");   Logger.Info("已打开设备管理器"); }
+        private void BtnGpEdit_Click(object sender, RoutedEventArgs e)   { Start("gpedit.msc");     Logger.Info("已打开本地组策略编辑器"); }
+        private void BtnServices_Click(object sender, RoutedEventArgs e) { Start("services.msc");  Logger.Info("已打开服务管理器"); }
+        private void BtnVisualMaster_Click(object sender, RoutedEventArgs e) { ToolLauncher.Launch("visualmaster.exe", "软媒美化大师"); }
+        private void BtnWinMaster_Click(object sender, RoutedEventArgs e)    { ToolLauncher.Launch("winmaster.exe", "软媒Win大师"); }
+        private void BtnCleanMaster_Click(object sender, RoutedEventArgs e)  { ToolLauncher.Launch("清理cleanmaster.exe", "软媒清理大师"); }
 
         /// <summary>
         /// UseShellExecute lets a .msc file name open through its file association rather than
         /// being run as an executable.
         /// </summary>
-        private void Start(string msc) { try { Process.Start(new ProcessStartInfo(msc) { UseShellExecute = true }); } catch (Exception ex) { Ncst.Core.Logger.Err("打开 " + msc + " 失败：" + ex.Message); } }
+        private void Start(string msc) { try { Process.Start(new ProcessStartInfo(msc) { UseShellExecute = true }); } catch (Exception ex) { Logger.Err("打开 " + msc + " 失败：" + ex.Message); } }
     }
 }
