@@ -40,7 +40,7 @@ namespace Ncst.Pages
         private class ItemRow
         {
             public CheckBox Box;
-            public Item It;
+            public Item Item;
         }
 
         private const string AdvKey = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Advanced";
@@ -128,7 +128,7 @@ namespace Ncst.Pages
         {
             try
             {
-                List<System.IO.DriveInfo> drives = Core.ShellFolder.NonSystemFixedDrives();
+                List<DriveInfo> drives = ShellFolder.NonSystemFixedDrives();
                 // With no non-system fixed drive the combo holds a single disabled placeholder, so
                 // SelectedDataDrive returns null and the storage-migration item skips itself.
                 if (drives.Count == 0)
@@ -138,7 +138,7 @@ namespace Ncst.Pages
                     CmbDataDrive.IsEnabled = false;
                     return;
                 }
-                foreach (System.IO.DriveInfo d in drives)
+                foreach (DriveInfo d in drives)
                 {
                     // Free space is shown in whole gigabytes using 1024-based units. For example,
                     // 53,687,091,200 bytes / 1024 / 1024 / 1024 gives 50 GB.
@@ -153,7 +153,7 @@ namespace Ncst.Pages
             }
             catch (Exception ex)
             {
-                Core.Logger.Warn("磁盘枚举失败：" + ex.Message);
+                Logger.Warn("磁盘枚举失败：" + ex.Message);
                 CmbDataDrive.Items.Add(new ComboBoxItem { Content = "（枚举失败，自动跳过）", Tag = "" });
                 CmbDataDrive.SelectedIndex = 0;
                 CmbDataDrive.IsEnabled = false;
@@ -175,27 +175,27 @@ namespace Ncst.Pages
             // stay where they are.
             if (restore)
             {
-                Core.Logger.Info("—— 还原「新内容保存位置」到 C 盘用户目录 ——");
-                int done = Core.ShellFolder.RestoreDefaults();
-                Core.Logger.Ok("已还原 " + done.ToString() + " 个文件夹的默认保存位置（原有文件未移动）");
+                Logger.Info("—— 还原「新内容保存位置」到 C 盘用户目录 ——");
+                int done = ShellFolder.RestoreDefaults();
+                Logger.Ok("已还原 " + done.ToString() + " 个文件夹的默认保存位置（原有文件未移动）");
                 return;
             }
 
             string drv = SelectedDataDrive();
             if (drv == null)
             {
-                Core.Logger.Warn("未检测到 C 盘以外的固定磁盘（单 C 盘机型），已跳过存储位置迁移 —— 只改新内容保存位置、不动任何现有文件");
+                Logger.Warn("未检测到 C 盘以外的固定磁盘（单 C 盘机型），已跳过存储位置迁移 —— 只改新内容保存位置、不动任何现有文件");
                 return;
             }
-            Core.Logger.Info("—— 把新内容保存位置迁移到 " + drv + " ——");
+            Logger.Info("—— 把新内容保存位置迁移到 " + drv + " ——");
             // RedirectAll returns how many folders were redirected; zero is treated as failure and
             // reported as an error.
-            int moved = Core.ShellFolder.RedirectAll(drv);
+            int moved = ShellFolder.RedirectAll(drv);
             if (moved > 0)
-                Core.Logger.Ok("存储位置已迁移 " + moved.ToString() + " 项："
+                Logger.Ok("存储位置已迁移 " + moved.ToString() + " 项："
                     + "今后新下载/新文档/新图片/新音乐/新视频都保存到 " + drv + "（已有文件仍在原处，不会移动）");
             else
-                Core.Logger.Err("存储位置迁移未成功，请查看上方日志");
+                Logger.Err("存储位置迁移未成功，请查看上方日志");
         }
 
         private void BuildItems()
@@ -499,40 +499,40 @@ namespace Ncst.Pages
                 Title = "关闭广告与推荐（开始菜单推荐 / 锁屏资讯 / 设置建议 / 个性化广告 ID / 通知建议）",
                 Apply = () =>
                 {
-                    string c = @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager";
-                    string[] a = { "SubscribedContent-310093Enabled", "SubscribedContent-338387Enabled",
+                    string cdm = @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager";
+                    string[] contentIds = { "SubscribedContent-310093Enabled", "SubscribedContent-338387Enabled",
                                    "SubscribedContent-338388Enabled", "SubscribedContent-338389Enabled",
                                    "SubscribedContent-338393Enabled", "SubscribedContent-338394Enabled",
                                    "SubscribedContent-353694Enabled", "SubscribedContent-353696Enabled",
                                    "SubscribedContent-353698Enabled", "SubscribedContent-353958Enabled" };
                     // The same ten value names are repeated in Restore; the two lists must be kept
                     // equal or Restore leaves some values behind.
-                    foreach (string k in a) Reg.Set(Registry.CurrentUser, c, k, 0, RegistryValueKind.DWord);
-                    Reg.Set(Registry.CurrentUser, c, "SystemPaneSuggestionsEnabled", 0, RegistryValueKind.DWord);
-                    Reg.Set(Registry.CurrentUser, c, "SilentInstalledAppsEnabled", 0, RegistryValueKind.DWord);
-                    Reg.Set(Registry.CurrentUser, c, "SoftLandingEnabled", 0, RegistryValueKind.DWord);
-                    Reg.Set(Registry.CurrentUser, c, "RotatingLockScreenEnabled", 0, RegistryValueKind.DWord);
-                    Reg.Set(Registry.CurrentUser, c, "RotatingLockScreenOverlayEnabled", 0, RegistryValueKind.DWord);
+                    foreach (string k in contentIds) Reg.Set(Registry.CurrentUser, cdm, k, 0, RegistryValueKind.DWord);
+                    Reg.Set(Registry.CurrentUser, cdm, "SystemPaneSuggestionsEnabled", 0, RegistryValueKind.DWord);
+                    Reg.Set(Registry.CurrentUser, cdm, "SilentInstalledAppsEnabled", 0, RegistryValueKind.DWord);
+                    Reg.Set(Registry.CurrentUser, cdm, "SoftLandingEnabled", 0, RegistryValueKind.DWord);
+                    Reg.Set(Registry.CurrentUser, cdm, "RotatingLockScreenEnabled", 0, RegistryValueKind.DWord);
+                    Reg.Set(Registry.CurrentUser, cdm, "RotatingLockScreenOverlayEnabled", 0, RegistryValueKind.DWord);
                     Reg.Set(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows\CloudContent", "DisableWindowsSpotlightFeatures", 1, RegistryValueKind.DWord);
                     Reg.Set(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\AdvertisingInfo", "Enabled", 0, RegistryValueKind.DWord);
                     Logger.Ok("广告与推荐已关闭（开始菜单/设置/锁屏/通知 + 个性化广告 ID）");
                 },
                 Restore = () =>
                 {
-                    string c = @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager";
-                    string[] a = { "SubscribedContent-310093Enabled", "SubscribedContent-338387Enabled",
+                    string cdm = @"Software\Microsoft\Windows\CurrentVersion\ContentDeliveryManager";
+                    string[] contentIds = { "SubscribedContent-310093Enabled", "SubscribedContent-338387Enabled",
                                    "SubscribedContent-338388Enabled", "SubscribedContent-338389Enabled",
                                    "SubscribedContent-338393Enabled", "SubscribedContent-338394Enabled",
                                    "SubscribedContent-353694Enabled", "SubscribedContent-353696Enabled",
                                    "SubscribedContent-353698Enabled", "SubscribedContent-353958Enabled" };
                     // Restore deletes these values rather than writing 1, so the system falls back
                     // to its own defaults.
-                    foreach (string k in a) Reg.DeleteValue(Registry.CurrentUser, c, k);
-                    Reg.DeleteValue(Registry.CurrentUser, c, "SystemPaneSuggestionsEnabled");
-                    Reg.DeleteValue(Registry.CurrentUser, c, "SilentInstalledAppsEnabled");
-                    Reg.DeleteValue(Registry.CurrentUser, c, "SoftLandingEnabled");
-                    Reg.DeleteValue(Registry.CurrentUser, c, "RotatingLockScreenEnabled");
-                    Reg.DeleteValue(Registry.CurrentUser, c, "RotatingLockScreenOverlayEnabled");
+                    foreach (string k in contentIds) Reg.DeleteValue(Registry.CurrentUser, cdm, k);
+                    Reg.DeleteValue(Registry.CurrentUser, cdm, "SystemPaneSuggestionsEnabled");
+                    Reg.DeleteValue(Registry.CurrentUser, cdm, "SilentInstalledAppsEnabled");
+                    Reg.DeleteValue(Registry.CurrentUser, cdm, "SoftLandingEnabled");
+                    Reg.DeleteValue(Registry.CurrentUser, cdm, "RotatingLockScreenEnabled");
+                    Reg.DeleteValue(Registry.CurrentUser, cdm, "RotatingLockScreenOverlayEnabled");
                     Reg.DeleteValue(Registry.LocalMachine, @"SOFTWARE\Policies\Microsoft\Windows\CloudContent", "DisableWindowsSpotlightFeatures");
                     Reg.Set(Registry.CurrentUser, @"Software\Microsoft\Windows\CurrentVersion\AdvertisingInfo", "Enabled", 1, RegistryValueKind.DWord);
                     Logger.Ok("广告与推荐已恢复系统默认");
@@ -1146,7 +1146,7 @@ namespace Ncst.Pages
                 // _rows keeps the checkbox and its item paired in display order; every run,
                 // run-all and restore-all walks this list, so the order of execution is the order
                 // of the list above.
-                _rows.Add(new ItemRow { Box = cb, It = it });
+                _rows.Add(new ItemRow { Box = cb, Item = it });
 
                 if (!string.IsNullOrEmpty(it.Desc))
                 {
@@ -1171,8 +1171,8 @@ namespace Ncst.Pages
             // description. The search runs after all rows are built, so it only finds the item
             // when it was not filtered out as Win11-only or laptop-only.
             foreach (ItemRow r in _rows)
-                if (r.It != null && r.It.Title != null && r.It.Title.StartsWith("37."))
-                { _sysmainItem = r.It; break; }
+                if (r.Item != null && r.Item.Title != null && r.Item.Title.StartsWith("37."))
+                { _sysmainItem = r.Item; break; }
         }
 
         private FrameworkElement MakeGroupHeader(string name)
@@ -1198,12 +1198,12 @@ namespace Ncst.Pages
 
         private void RunItem(ItemRow row, bool restore)
         {
-            Logger.Info("—— " + (restore ? "[还原] " : "[执行] ") + row.It.Title + " ——");
+            Logger.Info("—— " + (restore ? "[还原] " : "[执行] ") + row.Item.Title + " ——");
             // Each item is wrapped on its own, so one failing Apply or Restore is logged and the
             // loop in the callers carries on with the next item. Apply and Restore must both be
             // set on every item, or the call throws a NullReferenceException that is caught and
             // logged here.
-            try { if (restore) row.It.Restore(); else row.It.Apply(); }
+            try { if (restore) row.Item.Restore(); else row.Item.Apply(); }
             catch (Exception ex) { Logger.Err("操作异常：" + ex.Message); }
         }
 
@@ -1250,15 +1250,15 @@ namespace Ncst.Pages
         {
             // _maint is only set through AttachMaintenance; until then these two buttons log an
             // error and do nothing.
-            if (_maint == null) { Core.Logger.Err("更新控件未就绪，请重进本页再试"); return; }
-            Core.Logger.Info("（新机优化页）禁更新到 2080");
+            if (_maint == null) { Logger.Err("更新控件未就绪，请重进本页再试"); return; }
+            Logger.Info("（新机优化页）禁更新到 2080");
             _maint.DoPauseUpdate();
         }
 
         private void BtnResumeUpdateDefault_Click(object sender, RoutedEventArgs e)
         {
-            if (_maint == null) { Core.Logger.Err("更新控件未就绪，请重进本页再试"); return; }
-            Core.Logger.Info("（新机优化页）恢复更新默认");
+            if (_maint == null) { Logger.Err("更新控件未就绪，请重进本页再试"); return; }
+            Logger.Info("（新机优化页）恢复更新默认");
             _maint.DoResumeUpdate();
         }
 
@@ -1325,19 +1325,19 @@ namespace Ncst.Pages
                 // The timestamp in the name keeps repeated exports from overwriting each other
                 // unless two happen within the same second.
                 string fileName = "新机快速优化日志_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".txt";
-                string path = System.IO.Path.Combine(desktop, fileName);
+                string path = Path.Combine(desktop, fileName);
 
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("==============================================================");
                 sb.AppendLine(" 新机快速设置工具 · 新机快速优化 执行日志");
                 sb.AppendLine(" 导出时间：" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                sb.AppendLine(" 运行环境：" + Ncst.Core.HardwareInfo.SummaryText);
+                sb.AppendLine(" 运行环境：" + HardwareInfo.SummaryText);
                 sb.AppendLine(" 作者：青石工作室");
                 sb.AppendLine("==============================================================");
                 sb.AppendLine();
                 // The log is exported as a snapshot of Logger.Entries at the moment of the click;
                 // entries added later by background tasks such as SFC are not included.
-                foreach (Ncst.Core.Logger.Entry en in Ncst.Core.Logger.Entries)
+                foreach (Logger.Entry en in Logger.Entries)
                     sb.AppendLine("[" + en.Time + "] " + en.Message);
 
                 // The BOM-prefixed UTF-8 encoding makes the Chinese text readable when the file is
