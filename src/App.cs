@@ -109,7 +109,7 @@ namespace Ncst
         {
             get
             {
-                try { return System.IO.Path.Combine(AppContext.BaseDirectory, "crash_log.txt"); }
+                try { return Path.Combine(AppContext.BaseDirectory, "crash_log.txt"); }
                 catch { return "crash_log.txt"; }
             }
         }

@@ -210,8 +210,7 @@ namespace Ncst.Core
         {
             try
             {
-                Guid g = id;
-                int hr = SHSetKnownFolderPath(ref g, 0, IntPtr.Zero, path);
+                int hr = SHSetKnownFolderPath(ref id, 0, IntPtr.Zero, path);
                 return hr == 0;
             }
             catch { return false; }

@@ -164,8 +164,8 @@ namespace Ncst.Core
                 string ini = Path.Combine(dir, "DiskInfo.ini");
                 if (!File.Exists(ini))
                 {
-                    var asm2 = System.Reflection.Assembly.GetExecutingAssembly();
-                    using (Stream s = asm2.GetManifestResourceStream("Ncst.Tools.DiskInfo.ini"))
+                    var asm = System.Reflection.Assembly.GetExecutingAssembly();
+                    using (Stream s = asm.GetManifestResourceStream("Ncst.Tools.DiskInfo.ini"))
                     {
                         if (s != null)
                             using (FileStream fs = File.Create(ini))

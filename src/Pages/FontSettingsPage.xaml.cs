@@ -239,7 +239,7 @@ namespace Ncst.Pages
             int h = lf.lfHeight == 0 ? -12 : lf.lfHeight;
             // This reverses BuildLogFontStruct. For example, -16 px at 96 dpi gives
             // round(16*72/96) = 12 pt.
-            int pt = (int)Math.Round((double)-h * 72.0 / dpi);
+            int pt = (int)Math.Round(-h * 72.0 / dpi);
             if (pt < 6) pt = 6;
             if (pt > 28) pt = 28;
             string face = string.IsNullOrWhiteSpace(lf.lfFaceName) ? "Microsoft YaHei UI" : lf.lfFaceName;
@@ -416,7 +416,7 @@ namespace Ncst.Pages
                         t == 1 ? ncm.lfMenuFont :
                         t == 2 ? ncm.lfMessageFont :
                         ncm.lfStatusFont;
-                    Logger.Ok("读回校验【" + TargetNames[t] + "】：" + lf.lfFaceName + " " + Math.Round((double)-lf.lfHeight * 72.0 / dpi) + "pt（系统已接收" + (t == 0 ? "，标题栏显示需注销后生效" : "，新窗口立即生效") + "）");
+                    Logger.Ok("读回校验【" + TargetNames[t] + "】：" + lf.lfFaceName + " " + Math.Round(-lf.lfHeight * 72.0 / dpi) + "pt（系统已接收" + (t == 0 ? "，标题栏显示需注销后生效" : "，新窗口立即生效") + "）");
                 }
             }
             catch { }
@@ -504,7 +504,7 @@ namespace Ncst.Pages
             int dpi = SystemDpi();
             return new LOGFONT
             {
-                lfHeight = -(int)Math.Round((double)pointSize * dpi / 72.0),
+                lfHeight = -(int)Math.Round(pointSize * dpi / 72.0),
                 lfWeight = bold ? 700 : 400,
                 lfItalic = (byte)(italic ? 1 : 0),
                 lfUnderline = (byte)(underline ? 1 : 0),
@@ -521,7 +521,7 @@ namespace Ncst.Pages
             // (28), then 32 UTF-16 chars of face name (64). The buffer starts zeroed, so unset
             // fields stay 0.
             byte[] b = new byte[92];
-            WriteInt(b, 0, -(int)Math.Round((double)pointSize * dpi / 72.0));
+            WriteInt(b, 0, -(int)Math.Round(pointSize * dpi / 72.0));
             WriteInt(b, 4, 0); WriteInt(b, 8, 0); WriteInt(b, 12, 0);
             WriteInt(b, 16, bold ? 700 : 400);
             b[20] = (byte)(italic ? 1 : 0);

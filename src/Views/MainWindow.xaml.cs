@@ -120,7 +120,7 @@ namespace Ncst.Views
                 int shortcut = index - 14;
                 int target = (shortcut == 0) ? 7 : 4;     // 全面优化→优化中心，整机深度清理→整机维护
                 PageHost.Navigate(_pages[target]);
-                if (shortcut == 0) ((Pages.NewOptimizePage)_pages[7]).RunAllNow();
+                if (shortcut == 0) ((NewOptimizePage)_pages[7]).RunAllNow();
                 else if (shortcut == 1) ((MaintenancePage)_pages[4]).DoClean();
                 NavList.SelectedIndex = target;            // 高亮同步到目标板块
                 return;

@@ -13,7 +13,7 @@ namespace Ncst.Views
     /// </summary>
     public partial class ScreenTestWindow : Window
     {
-        private static readonly Brush[] Colors_ = { Brushes.White, Brushes.Black, Brushes.Red, Brushes.Green, Brushes.Blue };
+        private static readonly Brush[] ColorBrushes = { Brushes.White, Brushes.Black, Brushes.Red, Brushes.Green, Brushes.Blue };
         private static readonly string[] Names = { "纯白", "纯黑", "纯红", "纯绿", "纯蓝" };
         private int _index;
         private readonly DispatcherTimer _fadeTimer;
@@ -39,7 +39,7 @@ namespace Ncst.Views
             _fadeTimer.Start();
         }
 
-        private void OnKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        private void OnKeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Escape) { Close(); return; }
             if (e.Key == Key.Space || e.Key == Key.Right || e.Key == Key.Down ||
@@ -50,8 +50,8 @@ namespace Ncst.Views
 
         private void NextColor()
         {
-            _index = (_index + 1) % Colors_.Length;
-            RootGrid.Background = Colors_[_index];
+            _index = (_index + 1) % ColorBrushes.Length;
+            RootGrid.Background = ColorBrushes[_index];
             HintText.Text = Names[_index];
             HintText.Foreground = _index == 1 ? Brushes.Gray
                 : new SolidColorBrush(Color.FromArgb(102, 0, 0, 0));
